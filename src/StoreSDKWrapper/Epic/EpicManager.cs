@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace DRIVE.StoreSDKWrapper.Epic
+{
+    /// <summary>
+    /// This storefront is stubbed. Instance creates an empty manager on demand, and Initialized is
+    /// always false.
+    /// </summary>
+    public class EpicManager : MonoBehaviour
+    {
+        protected static EpicManager instance;
+
+        /// <summary>
+        /// Singleton reference
+        /// </summary>
+        public static EpicManager Instance
+        {
+            get
+            {
+                if (instance != null)
+                {
+                    return instance;
+                }
+
+                // No Awake assigns instance, so each read of Instance adds another GameObject.
+                return new GameObject("EpicManager").AddComponent<EpicManager>();
+            }
+        }
+
+        public static bool Initialized => false;
+    }
+}
