@@ -1,0 +1,92 @@
+// The example program: plays the engine's, the devices' and the physics' part for the game's scripts,
+// reading typed commands from standard input, one a line.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using DRIVE.StoreSDKWrapper;
+using Rewired;
+using UnityEngine;
+using UnityEngine.UI;
+
+Scene.Build();
+Engine.Step();
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+	string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+	if (words.Length == 0) continue;
+	string rest = string.Join(' ', words.Skip(1));
+	float Number(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
+	switch (words[0])
+	{
+		case "wait":
+			Engine.Wait(Number(1));
+			break;
+		case "press":
+			ReInput.Press(rest);
+			Engine.Step();
+			ReInput.Release(rest);
+			Engine.Step();
+			break;
+		case "hold":
+			ReInput.Press(rest);
+			break;
+		case "release":
+			ReInput.Release(rest);
+			break;
+		case "axis":
+			ReInput.SetAxis(string.Join(' ', words.Skip(1).SkipLast(1)), Number(words.Length - 1));
+			break;
+		case "device":
+			ReInput.UseController(rest == "keyboard" ? ControllerType.Keyboard : rest == "mouse" ? ControllerType.Mouse : ControllerType.Joystick,
+				rest == "wheel" ? "Racing Wheel" : null, rest == "wheel" ? 2 : 0);
+			break;
+		case "move":
+			GameObject.Find(words[1]).transform.position = new Vector3(Number(2), Number(3), Number(4));
+			break;
+		case "dump":
+			foreach (GameObject go in Engine.Objects.Where(o => rest == "" ? o.activeInHierarchy : o.name == rest)) Dump(go);
+			break;
+		case "click":
+			ReInput.UseController(ControllerType.Mouse);
+			Engine.Step();
+			Engine.Click(GameObject.Find(rest));
+			Engine.Step();
+			break;
+		case "quit":
+			Engine.Quit();
+			return;
+		default:
+			Console.WriteLine("commands: wait <s> | press|hold|release <action> | axis <action> <value> | device keyboard|joystick|wheel|mouse | click <object> | move <object> <x> <y> <z> | dump [object] | quit");
+			break;
+	}
+}
+Engine.Quit();
+
+// What a renderer would show: each object with its components' fields.
+static void Dump(GameObject go)
+{
+	Console.WriteLine($"{go.name} {go.transform.position}");
+	foreach (Component component in go.GetComponents<Component>())
+	{
+		if (component is Text text) Console.WriteLine($"  Text = {text.text}");
+		for (Type type = component.GetType(); type != null && type.Assembly == typeof(StoreManager).Assembly; type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				Console.WriteLine($"  {type.Name}.{field.Name.Replace("k__BackingField", "").Trim('<', '>')} = {Show(field.GetValue(component))}");
+			}
+		}
+	}
+}
+
+static string Show(object value) => value switch
+{
+	null => "null",
+	UnityEngine.Object o => o ? o.name : "null",
+	string s => s,
+	IEnumerable items => "[" + string.Join(", ", items.Cast<object>().Take(12).Select(Show)) + "]",
+	_ => value.ToString()
+};

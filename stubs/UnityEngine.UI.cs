@@ -1,0 +1,76 @@
+// Stand-in for Unity's UI, EventSystems, Events and Audio modules (not rebuilt): plain data holders; clicks come from Engine.Click.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	public abstract class UnityEventBase
+	{
+		internal object Copy() => MemberwiseClone();
+	}
+
+	public class UnityEvent : UnityEventBase
+	{
+		UnityAction a;
+		public void AddListener(UnityAction c) => a += c;
+		public void RemoveListener(UnityAction c) => a -= c;
+		public void RemoveAllListeners() => a = null;
+		public void Invoke() => a?.Invoke();
+	}
+
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		UnityAction<T0> a;
+		public void AddListener(UnityAction<T0> c) => a += c;
+		public void RemoveListener(UnityAction<T0> c) => a -= c;
+		public void RemoveAllListeners() => a = null;
+		public void Invoke(T0 x) => a?.Invoke(x);
+	}
+}
+
+namespace UnityEngine.UI
+{
+	public class Selectable : MonoBehaviour
+	{
+		public bool interactable { get; set; } = true;
+	}
+
+	public class Button : Selectable
+	{
+		public class ButtonClickedEvent : UnityEvent { }
+		public ButtonClickedEvent onClick = new();
+	}
+
+	public class Text : MonoBehaviour
+	{
+		public string text { get; set; } = "";
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	public class EventSystem : MonoBehaviour
+	{
+		public static EventSystem current { get; set; }
+		public GameObject currentSelectedGameObject { get; private set; }
+		public void SetSelectedGameObject(GameObject g) => currentSelectedGameObject = g;
+		void OnEnable() => current = this;
+	}
+
+	public class BaseRaycaster : MonoBehaviour { }
+}
+
+namespace UnityEngine.Audio
+{
+	public class AudioMixer : Object
+	{
+		readonly Dictionary<string, float> v = new();
+		public bool SetFloat(string n, float x) { v[n] = x; return true; }
+		public bool GetFloat(string n, out float x) => v.TryGetValue(n, out x);
+	}
+
+	public class AudioMixerGroup : Object { }
+}

@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using DRIVE.Metagame.Core;
+using DRIVE.PlayFab.Core;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts from the example's objects in an empty scene, with no shared instances left over.
+public static class World
+{
+	public static readonly List<string> Logs = new List<string>();
+
+	static World()
+	{
+		Application.logMessageReceived += (message, stackTrace, type) => Logs.Add(message);
+	}
+
+	public static void Build()
+	{
+		foreach (var type in new[] { typeof(Insta), typeof(PFService) })
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			{
+				((IDictionary)field.GetValue(null)).Clear();
+			}
+		}
+		Logs.Clear();
+		Scene.Build();
+	}
+}
