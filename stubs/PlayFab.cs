@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab client SDK's OpenID Connect sign-in: accounts in memory, player ids derived from the token.
+// Stand-in for the PlayFab client SDK's OpenID Connect sign-in (the game backend; not rebuilt): player ids derived from the token.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -15,14 +15,13 @@ namespace PlayFab.ClientModels
 
 	public class LoginResult
 	{
-		public string PlayFabId, SessionTicket;
-		public bool NewlyCreated;
+		public string PlayFabId;
 	}
 }
 
 namespace PlayFab
 {
-	public enum PlayFabErrorCode { Unknown, InvalidIdToken, AccountNotFound }
+	public enum PlayFabErrorCode { InvalidIdToken }
 
 	public class PlayFabError
 	{
@@ -33,16 +32,12 @@ namespace PlayFab
 
 	public static class PlayFabClientAPI
 	{
-		static readonly HashSet<string> accounts = new();
-
 		public static void LoginWithOpenIdConnect(LoginWithOpenIdConnectRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			var id = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(request.ConnectionId + "|" + request.IdToken)), 0, 8);
-			var e = string.IsNullOrEmpty(request.IdToken) ? PlayFabErrorCode.InvalidIdToken : !accounts.Contains(id) && request.CreateAccount != true ? PlayFabErrorCode.AccountNotFound : PlayFabErrorCode.Unknown;
-			if (e != PlayFabErrorCode.Unknown)
-				errorCallback?.Invoke(new PlayFabError { Error = e, ErrorMessage = "Login refused: " + e });
+			if (string.IsNullOrEmpty(request.IdToken))
+				errorCallback?.Invoke(new PlayFabError { Error = PlayFabErrorCode.InvalidIdToken, ErrorMessage = "Login refused: no ID token" });
 			else
-				resultCallback?.Invoke(new LoginResult { PlayFabId = id, NewlyCreated = accounts.Add(id), SessionTicket = id + "-" + Guid.NewGuid().ToString("N") });
+				resultCallback?.Invoke(new LoginResult { PlayFabId = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(request.ConnectionId + "|" + request.IdToken)), 0, 8) });
 		}
 	}
 }

@@ -6,8 +6,8 @@ using DRIVE.Rally.Managers;
 using DRIVE.UI.Core;
 using DRIVE.UI.Windows.Gameplay;
 using DRIVE.UI.Windows.Gameplay.Mobile;
+using DRIVE.Utils;
 using NWH.VehiclePhysics2.Input;
-using NWH.WheelController.Demo;
 using Rewired;
 using UnityEngine;
 

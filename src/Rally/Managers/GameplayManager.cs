@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Cinemachine;
 using Cysharp.Threading.Tasks;
-using DG.Tweening;
 using DRIVE.Caching;
-using DRIVE.CarSetups;
 using DRIVE.CarSetups.Definitions;
 using DRIVE.CarSetups.Presets;
 using DRIVE.Checkpoints;
@@ -19,7 +16,6 @@ using DRIVE.Rally.Camera;
 using DRIVE.Rally.Car;
 using DRIVE.Rally.Input;
 using DRIVE.TrackPaths;
-using DRIVE.TrackPaths.Configs;
 using DRIVE.UI.Core;
 using DRIVE.UI.Windows;
 using DRIVE.UI.Windows.Career.Logbook.Leaderboards;
@@ -498,7 +494,7 @@ namespace DRIVE.Rally.Managers
 
 		private LocalLeaderboardEntry GenerateLeaderboardEntry()
 		{
-			return new LocalLeaderboardEntry(currentTrackPathDefinition, currentCarPresetConfig.classType);
+			return new LocalLeaderboardEntry(currentTrackPathDefinition, (currentCarPresetConfig ?? CarPresetsManager.Get.SelectedPreset).classType);
 		}
 	}
 }

@@ -1,0 +1,4 @@
+namespace DRIVE.Caching
+{
+	public class GameResources { }
+}

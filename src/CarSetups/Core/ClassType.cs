@@ -1,0 +1,4 @@
+namespace DRIVE.CarSetups.Core
+{
+	public enum ClassType { CL, RS, XR }
+}

@@ -1,0 +1,9 @@
+using DRIVE.Metagame.Core;
+
+namespace DRIVE.PhotoMode
+{
+	public class PhotoModeWindow
+	{
+		public class OpenPhotoModeEvent : IEvent { }
+	}
+}

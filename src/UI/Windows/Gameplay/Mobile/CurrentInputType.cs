@@ -1,0 +1,4 @@
+namespace DRIVE.UI.Windows.Gameplay.Mobile
+{
+    public enum CurrentInputType { Keyboard, Joystick, SteeringWheel }
+}

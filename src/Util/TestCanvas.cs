@@ -1,0 +1,4 @@
+namespace DRIVE.Util
+{
+	public class TestCanvas { }
+}
