@@ -12,6 +12,7 @@ using UnityEngine.UI;
 
 Scene.Build();
 Engine.Step();
+DRIVE.UI.Windows.Career.CareerRacesWindow.Get.Flow();
 string line;
 while ((line = Console.ReadLine()) != null)
 {

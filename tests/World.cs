@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Reflection;
 using DRIVE.Metagame.Core;
 using DRIVE.PlayFab.Core;
+using DRIVE.UI.Navigation.Glyphs.Core;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts from the example's objects in an empty scene, with no shared instances left over.
+// Each test starts from the example's objects in an empty scene, with no shared instances or listeners left over.
 public static class World
 {
 	public static readonly List<string> Logs = new List<string>();
@@ -27,6 +28,7 @@ public static class World
 				((IDictionary)field.GetValue(null)).Clear();
 			}
 		}
+		typeof(RewiredGlyphManager).GetField(nameof(RewiredGlyphManager.ControllerChanged), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Logs.Clear();
 		Scene.Build();
 	}

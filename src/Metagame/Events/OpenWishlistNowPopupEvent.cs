@@ -1,0 +1,8 @@
+using DRIVE.Metagame.Core;
+
+namespace DRIVE.Metagame.Events
+{
+	public class OpenWishlistNowPopupEvent : IEvent
+	{
+	}
+}

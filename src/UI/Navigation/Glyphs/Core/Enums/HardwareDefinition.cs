@@ -1,0 +1,4 @@
+namespace DRIVE.UI.Navigation.Glyphs.Core.Enums
+{
+    public enum HardwareDefinition { None, Mouse, Keyboard, Gamepad, SteeringWheel }
+}

@@ -1,0 +1,87 @@
+using DRIVE.CarSetups.Core;
+using DRIVE.CarSetups.Definitions;
+using DRIVE.Metagame.Core;
+using DRIVE.Metagame.Events;
+using DRIVE.UI.Windows.Career.Definitions;
+using DRIVE.UI.Windows.Career.Logbook.Pages.Data;
+using UnityEngine;
+using UnityEngine.UI;
+using static DRIVE.UI.Windows.Career.CareerRacesWindow;
+
+namespace DRIVE.UI.Windows.Career.Logbook.Elements
+{
+    public class PageClassSelector : Button
+    {
+        public RaceClassDefinition raceClassDefinition;
+        [SerializeField] private string label;
+        [InstaBind] private Controller apc;
+
+        private void Awake()
+        {
+            Insta.Init(this);
+            onClick.AddListener(() => apc.RaiseEvent(new ChooseRaceClassEvent(this)));
+        }
+
+        public void Init(RaceClassDefinition raceClass, TeamDefinition team)
+        {
+            raceClassDefinition = raceClass;
+            label = $"{team.biomeType} {raceClass.classType}";
+            PlaySelectedAnimation(false);
+        }
+
+        public void PlaySelectedAnimation(bool selected) => GetComponent<Text>().text = selected ? $"[{label}]" : label;
+    }
+
+    // A page's element: shown for the page's state, a click (or submit) raises its event.
+    public class PageElement : Button
+    {
+        public enum ElementType { TrackLeaderboard, RaceLeaderboard, Photo, Reward, Wishlist }
+
+        [SerializeField] private ElementType type;
+        [SerializeField] private Sprite photo;
+        [InstaBind] private Controller apc;
+        private RacePageDetails details;
+
+        private void Awake()
+        {
+            Insta.Init(this);
+            onClick.AddListener(() => apc.RaiseEvent(type switch
+            {
+                ElementType.TrackLeaderboard => new ViewTrackLeaderboardEvent(details, this),
+                ElementType.RaceLeaderboard => new ViewRaceLeaderboardEvent(details.race, details.raceClass.classType, this),
+                ElementType.Photo => new ViewPhotoEvent(details.date, photo, this),
+                ElementType.Reward => new ShowCarRewardEvent(details, this),
+                _ => (IEvent)new OpenWishlistNowPopupEvent()
+            }));
+        }
+
+        public void Init(RacePageDetails pageDetails, bool backPage, int pageIndex)
+        {
+            details = pageDetails;
+            name = $"{type} {pageIndex}";
+            gameObject.SetActive(type == ElementType.Wishlist ? backPage : details != null && (type < ElementType.Photo || details.completed));
+        }
+    }
+
+    public class CarKeysElement : MonoBehaviour
+    {
+        [SerializeField] private string keys;
+
+        public void SetVisuals(Color color, ClassType classType) => GetComponent<Text>().text = keys = $"{classType} keys #{(int)(color.r * 255):X2}{(int)(color.g * 255):X2}{(int)(color.b * 255):X2}";
+
+        public void Play(bool leftPage, Color color, ClassType classType)
+        {
+            SetVisuals(color, classType);
+            GetComponent<Text>().text += leftPage ? " on the left page" : " on the right page";
+        }
+
+        public void Reset(bool playAnimation) => GetComponent<Text>().text = keys;
+
+        public void Hide() => GetComponent<Text>().text = "";
+    }
+
+    public class CarHolderElement : MonoBehaviour
+    {
+        public void InitFromCarSetup(CarSetupDefinition carSetup, ClassType classType, bool playAnimation) => GetComponent<Text>().text = $"{carSetup.carName} ({classType})";
+    }
+}
