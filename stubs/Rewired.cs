@@ -10,7 +10,7 @@ namespace Rewired
 {
 	public enum UpdateLoopType { Update, FixedUpdate, PrePostUpdate }
 	public enum ControllerType { Keyboard, Mouse, Joystick, Custom }
-	public enum InputActionEventType { ButtonJustPressed, ButtonJustReleased, ButtonPressed, AxisActive }
+	public enum InputActionEventType { ButtonJustPressed, ButtonJustReleased }
 
 	public struct InputActionEventData
 	{
@@ -56,7 +56,6 @@ namespace Rewired
 		internal Player(int id) => this.id = id;
 
 		public float GetAxis(string a) => ReInput.held.Contains(a) ? 1f : ReInput.axes.GetValueOrDefault(a);
-		public bool GetButton(string a) => ReInput.held.Contains(a);
 		public bool GetButtonDown(string a) => ReInput.down.Contains(a);
 		public bool GetButtonUp(string a) => ReInput.up.Contains(a);
 		public IList<InputActionSourceData> GetCurrentInputSources(string a) => GetAxis(a) == 0 ? new List<InputActionSourceData>() : new List<InputActionSourceData> { new InputActionSourceData { controller = ReInput.last } };
@@ -67,13 +66,7 @@ namespace Rewired
 		{
 			foreach (var r in regs.ToList())
 			{
-				var on = r.T switch
-				{
-					InputActionEventType.ButtonJustPressed => GetButtonDown(r.A),
-					InputActionEventType.ButtonJustReleased => GetButtonUp(r.A),
-					InputActionEventType.ButtonPressed => GetButton(r.A),
-					_ => GetAxis(r.A) != 0
-				};
+				var on = r.T == InputActionEventType.ButtonJustPressed ? GetButtonDown(r.A) : GetButtonUp(r.A);
 				if (on && r.L == UpdateLoopType.Update && regs.Contains(r))
 					r.F(new InputActionEventData { actionName = r.A, playerId = id });
 			}

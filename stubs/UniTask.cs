@@ -1,7 +1,5 @@
 // Stand-in for UniTask (Cysharp.Threading.Tasks, not rebuilt): Task-backed async tasks that resume on the engine stand-in's frame loop.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -21,8 +19,6 @@ public readonly struct UniTask
 	public static UniTask CompletedTask => default;
 	public static UniTask Yield(PlayerLoopTiming timing = PlayerLoopTiming.Update) => At(Time.frameCount + 1, 0);
 	public static UniTask Delay(int ms) => At(Time.frameCount, Time.time + ms / 1000f);
-	public static UniTask WhenAll(params IEnumerable<UniTask> a) => new(Task.WhenAll(a.Select(x => x.T)));
-	public static void Void(Func<UniTask> f) => f().Forget();
 
 	static UniTask At(int frame, float time)
 	{
@@ -32,21 +28,11 @@ public readonly struct UniTask
 	}
 }
 
-public static class UniTaskExtensions
-{
-	public static async void Forget(this UniTask task)
-	{
-		try { await task; }
-		catch (Exception e) { Debug.LogError(e); }
-	}
-}
-
 public class UniTaskCompletionSource
 {
 	readonly TaskCompletionSource s = new();
 	public UniTask Task => new(s.Task);
 	public bool TrySetResult() => s.TrySetResult();
-	public bool TrySetException(Exception e) => s.TrySetException(e);
 }
 
 public struct UniTaskMethodBuilder

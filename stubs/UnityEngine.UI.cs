@@ -5,7 +5,6 @@ using UnityEngine.Events;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
 
 	public abstract class UnityEventBase
 	{
@@ -16,18 +15,7 @@ namespace UnityEngine.Events
 	{
 		UnityAction a;
 		public void AddListener(UnityAction c) => a += c;
-		public void RemoveListener(UnityAction c) => a -= c;
-		public void RemoveAllListeners() => a = null;
 		public void Invoke() => a?.Invoke();
-	}
-
-	public class UnityEvent<T0> : UnityEventBase
-	{
-		UnityAction<T0> a;
-		public void AddListener(UnityAction<T0> c) => a += c;
-		public void RemoveListener(UnityAction<T0> c) => a -= c;
-		public void RemoveAllListeners() => a = null;
-		public void Invoke(T0 x) => a?.Invoke(x);
 	}
 }
 

@@ -36,7 +36,6 @@ public static class Engine
 		SynchronizationContext.SetSynchronizationContext(ctx);
 		Time.frameCount++;
 		Time.time += Time.deltaTime = Delta * Time.timeScale;
-		Time.unscaledDeltaTime = Delta;
 		Try(Rewired.ReInput.Tick);
 		var bs = Comps(false);
 		foreach (var b in bs)
@@ -61,7 +60,7 @@ public static class Engine
 	{
 		all.ForEach(g => g.cs.Prepend<Object>(g).ToList().ForEach(o => o.dead = true));
 		all.Clear(); cos.Clear(); lock (q) q.Clear();
-		Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.frameCount = 0; Time.timeScale = 1;
+		Time.time = Time.deltaTime = Time.frameCount = 0; Time.timeScale = 1;
 		PlayerPrefs.d.Clear(); QualitySettings.lvl = 5; RenderSettings.fog = false;
 		EventSystems.EventSystem.current = null;
 		Rewired.ReInput.Reset();
@@ -178,9 +177,6 @@ public class GameObject : Object
 
 	public T GetComponent<T>() => cs.OfType<T>().FirstOrDefault();
 	public T[] GetComponents<T>() => cs.OfType<T>().ToArray();
-	public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-	public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
-	IEnumerable<GameObject> Tree() => tr.kids.SelectMany(k => k.go.Tree()).Prepend(this);
 
 	internal void Sync()
 	{
@@ -209,7 +205,6 @@ public class Component : Object
 	public Transform transform => go.tr;
 	public override string name { get => go.name; set => go.name = value; }
 	public T GetComponent<T>() => go.GetComponent<T>();
-	public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 
 	internal void Msg(string n)
 	{
@@ -256,7 +251,6 @@ public class MonoBehaviour : Behaviour
 	public Coroutine StartCoroutine(IEnumerator e) => new(this, e, null);
 	public Coroutine StartCoroutine(string n) => new(this, (IEnumerator)Method(GetType(), n).Invoke(this, null), n);
 	public void StopCoroutine(string n) => Stop(c => c.n == n);
-	public void StopCoroutine(Coroutine r) => Stop(c => c == r);
 	public void StopAllCoroutines() => Stop(c => true);
 	void Stop(Func<Coroutine, bool> p) { foreach (var c in Engine.cos.ToArray()) if (c.o == this && p(c)) c.Stop(); }
 }
@@ -309,7 +303,6 @@ public class Transform : Component
 
 	public Vector3 position { get; set; }
 	public Quaternion rotation { get; set; } = Quaternion.identity;
-	public Vector3 forward => rotation * Vector3.forward;
 	public Transform parent { get => p; set => SetParent(value); }
 	public int childCount => kids.Count;
 	public Transform GetChild(int i) => kids[i];
@@ -322,18 +315,13 @@ public class Transform : Component
 	}
 }
 
-public class ScriptableObject : Object
-{
-	public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
-}
-
 public class Sprite : Object { }
 
 public struct Vector3
 {
 	public float x, y, z;
 	public Vector3(float x, float y, float z = 0) => (this.x, this.y, this.z) = (x, y, z);
-	public static readonly Vector3 zero = new(), one = new(1, 1, 1), up = new(0, 1), forward = new(0, 0, 1);
+	public static readonly Vector3 zero = new();
 	[JsonIgnore] public float sqrMagnitude => Dot(this, this);
 	[JsonIgnore] public float magnitude => MathF.Sqrt(sqrMagnitude);
 	[JsonIgnore] public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
@@ -348,7 +336,6 @@ public struct Vector3
 	public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 	public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 	public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-	public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 	public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
 }
 
@@ -382,7 +369,6 @@ public struct Color
 {
 	public float r, g, b, a;
 	public Color(float r, float g, float b, float a = 1) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
-	public static readonly Color white = new(1, 1, 1), black = new(0, 0, 0), red = new(1, 0, 0), green = new(0, 1, 0), blue = new(0, 0, 1), clear = new();
 }
 
 public static class Mathf
@@ -401,16 +387,12 @@ public static class Mathf
 	public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 	public static float InverseLerp(float a, float b, float v) => a == b ? 0 : Clamp01((v - a) / (b - a));
 	public static float Log10(float f) => MathF.Log10(f);
-	public static float Sqrt(float f) => MathF.Sqrt(f);
 	public static float Round(float f) => MathF.Round(f);
-	public static int RoundToInt(float f) => (int)MathF.Round(f);
-	public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), 1e-6f);
-	public static float MoveTowards(float a, float b, float d) => Abs(b - a) <= d ? b : a + Sign(b - a) * d;
 }
 
 public static class Time
 {
-	public static float time, deltaTime, unscaledDeltaTime, timeScale = 1;
+	public static float time, deltaTime, timeScale = 1;
 	public static int frameCount;
 }
 
@@ -425,9 +407,6 @@ public static class PlayerPrefs
 	public static void SetFloat(string k, float v) => d[k] = v;
 	public static void SetString(string k, string v) => d[k] = v;
 	public static bool HasKey(string k) => d.ContainsKey(k);
-	public static void DeleteKey(string k) => d.Remove(k);
-	public static void DeleteAll() => d.Clear();
-	public static void Save() { }
 }
 
 public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -437,7 +416,6 @@ public static class Debug
 	public static void Log(object m, Object c = null) => W(m, LogType.Log);
 	public static void LogWarning(object m, Object c = null) => W(m, LogType.Warning);
 	public static void LogError(object m, Object c = null) => W(m, LogType.Error);
-	public static void LogException(Exception e, Object c = null) => W(e, LogType.Exception);
 
 	static void W(object m, LogType t)
 	{
@@ -460,13 +438,11 @@ public static class Random
 	public static float value => (float)r.NextDouble();
 	public static float Range(float min, float max) => min + value * (max - min);
 	public static int Range(int min, int max) => max <= min ? min : r.Next(min, max);
-	public static void InitState(int seed) => r = new(seed);
 }
 
 public static class QualitySettings
 {
 	internal static int lvl = 5;
-	public static string[] names => "Very Low,Low,Medium,High,Very High,Ultra".Split(',');
 	public static int count => 6;
 	public static int GetQualityLevel() => lvl;
 	public static void SetQualityLevel(int i, bool applyExpensiveChanges = true) => lvl = Math.Clamp(i, 0, 5);
@@ -516,4 +492,3 @@ public static class JsonUtility
 public class SerializeField : Attribute { }
 public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 public class DisallowMultipleComponent : Attribute { }
-public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
