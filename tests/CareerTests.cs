@@ -59,16 +59,8 @@ public class CareerTests
 		flow = Window.Flow();
 		Engine.Step();
 		Assert.Equal(first, TutorialChampionshipsPopup.Get.Visible);
-		if (first) Tap("Cancel");
+		if (first) World.Tap("Cancel");
 		Engine.Wait(0.1f);
-	}
-
-	static void Tap(string action)
-	{
-		ReInput.Press(action);
-		Engine.Step();
-		ReInput.Release(action);
-		Engine.Step();
 	}
 
 	// The mouse: the glyph manager sees it on the next frame, then the click.
@@ -93,7 +85,7 @@ public class CareerTests
 		Assert.Equal((Keys("RS", "left"), "Kauri (RS)"), (Text("CarKeys"), Text("CarHolder")));
 		Assert.Equal("", RewiredGlyphManager.Get.InputModule.submitButton);
 
-		Tap("Cancel");
+		World.Tap("Cancel");
 		Assert.True(flow.GetAwaiter().IsCompleted);
 		Assert.False(Window.Visible);
 		Assert.Empty(Object.FindObjectsOfType<DRIVE.UI.Windows.Career.Logbook.Pages.Controllers.PageController>());
@@ -116,14 +108,14 @@ public class CareerTests
 		int last = Stages(team).Length - 1;
 		Complete(team, Enumerable.Range(0, last).ToArray());
 		Open();
-		Tap("Cancel");
+		World.Tap("Cancel");
 		Assert.All(StatsConfigs.Configs().Values.Where(s => s.id.StartsWith("STA_CHAMPIONSHIP")), s => Assert.Equal(0, StoreManager.Get.GetStatValue(s)));
 
 		Complete(team, last);
 		for (int i = 0; i < 2; i++)
 		{
 			Open(first: false);
-			Tap("Cancel");
+			World.Tap("Cancel");
 		}
 		var definition = StatsConfigs.Configs()[stat];
 		Assert.Equal(1, StoreManager.Get.GetStatValue(definition));
@@ -146,7 +138,7 @@ public class CareerTests
 		Assert.Equal(left, Window.GetLeftPage().pageIndex);
 		Assert.Equal(classType == null ? "" : Keys(classType, side), Text("CarKeys"));
 
-		Tap("Submit");
+		World.Tap("Submit");
 		Assert.Equal(classType != null, GameplayWindow.Get.Visible);
 	}
 
@@ -165,12 +157,12 @@ public class CareerTests
 		Assert.Null(GameObject.Find("Page 0"));
 
 		// The playable race is off the spread: the drive button turns back to it, then starts it.
-		Tap("Submit");
+		World.Tap("Submit");
 		Assert.Equal(("Page 0", "Page 3", "Page 2 | Page 1 turning left to right"), (Text("LeftPage"), Text("RightPage"), Text("PageFlip")));
 		Engine.Wait(0.5f);
 		Assert.Equal((0, "Class CL", Keys("CL", "left")), (Window.GetLeftPage().pageIndex, Text("ClassBand"), Text("CarKeys")));
 		Assert.Equal(4, Object.FindObjectsOfType<DRIVE.UI.Windows.Career.Logbook.Pages.Controllers.PageController>(true).Length);
-		Tap("Submit");
+		World.Tap("Submit");
 		Assert.True(GameplayWindow.Get.Visible);
 	}
 
@@ -188,7 +180,7 @@ public class CareerTests
 		Click("Class1");
 		Engine.Wait(0.5f);
 		Assert.Equal(2, Window.GetLeftPage().pageIndex);
-		Tap("Cancel");
+		World.Tap("Cancel");
 
 		Complete(0, 3);
 		Open(first: false);
@@ -221,7 +213,7 @@ public class CareerTests
 		Engine.Wait(5.5f);
 		Assert.False(GameplayWindow.Get.Visible);
 		Assert.Equal("New car unlocked: Kauri", Text("RewardPopup"));
-		Tap("Cancel");
+		World.Tap("Cancel");
 		Engine.Wait(0.1f);
 		Assert.StartsWith("CL Holzberg Cup: Holzberg 1 - completed, P1 ", Text("Page 0"));
 		Assert.Equal(("CL Holzberg Cup: Holzberg 2 - playable", Keys("CL", "right")), (Text("Page 1"), Text("CarKeys")));
@@ -249,7 +241,7 @@ public class CareerTests
 			Click(element);
 			Assert.StartsWith(content, Text(popup));
 			Assert.Equal(("", element.StartsWith("Reward")), (Text("Drive"), Clickable));
-			Tap("Cancel");
+			World.Tap("Cancel");
 			Assert.Null(GameObject.Find(popup));
 			Assert.Equal(("button.drive", "button.back", true), (Text("Drive"), Text("Back"), Clickable));
 			Assert.Equal(element == "Wishlist 3" ? "TrackLeaderboard 2" : element, Selected);
@@ -271,7 +263,7 @@ public class CareerTests
 		Open();
 		Click("TrackLeaderboard 2");
 		Assert.Equal($"RS leaderboard\n1. {Player} Kauri 20.00\n2. A. Rival Kauri 30.00\n3. B. Rival Kauri 40.00", Text("LeaderboardPopup"));
-		Tap("Cancel");
+		World.Tap("Cancel");
 		Click("RaceLeaderboard 3");
 		Assert.Equal($"RS leaderboard\n1. A. Rival Kauri 40.00\n2. B. Rival Kauri 65.00\n3. {Player} Kauri 70.00", Text("LeaderboardPopup"));
 	}

@@ -71,14 +71,6 @@ public class StageTests
 		Engine.Step();
 	}
 
-	static void Tap(string action)
-	{
-		ReInput.Press(action);
-		Engine.Step();
-		ReInput.Release(action);
-		Engine.Step();
-	}
-
 	[Fact]
 	public void PresetStartSpawnsCarGhostCameraRivalsAndStartsTiming()
 	{
@@ -174,18 +166,18 @@ public class StageTests
 	{
 		Start(hud: false);
 		var flow = Hud.Flow();
-		Tap("GearUp");
+		World.Tap("GearUp");
 		Assert.Equal(1, Vehicle.gear);
 		Engine.Wait(3);
-		Tap("GearUp");
+		World.Tap("GearUp");
 		Assert.Equal(2, Vehicle.gear);
-		Tap("GearDown");
+		World.Tap("GearDown");
 		Assert.Equal(1, Vehicle.gear);
-		Tap("Change Camera");
-		Tap("Change Camera");
-		Tap("Change Camera");
+		World.Tap("Change Camera");
+		World.Tap("Change Camera");
+		World.Tap("Change Camera");
 		Assert.Equal((true, false), (Field<GameObject>(Car, "insideSounds").activeSelf, Field<GameObject>(Car, "outsideSounds").activeSelf));
-		Tap("Change Quality");
+		World.Tap("Change Quality");
 		Assert.Equal(0, QualitySettings.GetQualityLevel());
 
 		Put(4, 60);

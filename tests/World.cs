@@ -4,6 +4,7 @@ using System.Reflection;
 using DRIVE.Metagame.Core;
 using DRIVE.PlayFab.Core;
 using DRIVE.UI.Navigation.Glyphs.Core;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -31,5 +32,14 @@ public static class World
 		typeof(RewiredGlyphManager).GetField(nameof(RewiredGlyphManager.ControllerChanged), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Logs.Clear();
 		Scene.Build();
+	}
+
+	// A button action pressed for one frame and released the next.
+	public static void Tap(string action)
+	{
+		ReInput.Press(action);
+		Engine.Step();
+		ReInput.Release(action);
+		Engine.Step();
 	}
 }
