@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using DRIVE.StoreSDKWrapper;
+using NWH.VehiclePhysics2;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,26 +46,39 @@ while ((line = Console.ReadLine()) != null)
 				rest == "wheel" ? "Racing Wheel" : null, rest == "wheel" ? 2 : 0);
 			break;
 		case "move":
-			GameObject.Find(words[1]).transform.position = new Vector3(Number(2), Number(3), Number(4));
+			if (Find(words[1]) is GameObject moved) moved.transform.position = new Vector3(Number(2), Number(3), Number(4));
 			break;
 		case "dump":
-			foreach (GameObject go in Engine.Objects.Where(o => rest == "" ? o.activeInHierarchy : o.name == rest)) Dump(go);
+			if (rest == "" || Find(rest) != null)
+				foreach (GameObject go in Engine.Objects.Where(o => o.activeInHierarchy && (rest == "" || o.name == rest))) Dump(go);
 			break;
 		case "click":
+			if (Find(rest) == null) break;
 			ReInput.UseController(ControllerType.Mouse);
 			Engine.Step();
 			Engine.Click(GameObject.Find(rest));
 			Engine.Step();
 			break;
+		case "open":
+			DRIVE.UI.Windows.Career.CareerRacesWindow.Get.Flow();
+			break;
 		case "quit":
 			Engine.Quit();
 			return;
 		default:
-			Console.WriteLine("commands: wait <s> | press|hold|release <action> | axis <action> <value> | device keyboard|joystick|wheel|mouse | click <object> | move <object> <x> <y> <z> | dump [object] | quit");
+			Console.WriteLine("commands: wait <s> | press|hold|release <action> | axis <action> <value> | device keyboard|joystick|wheel|mouse | click <object> | open | move <object> <x> <y> <z> | dump [object] | quit");
 			break;
 	}
 }
 Engine.Quit();
+
+// An active object by its name, or a message that there is none.
+static GameObject Find(string name)
+{
+	GameObject go = GameObject.Find(name);
+	if (go == null) Console.WriteLine($"no active object named {name}");
+	return go;
+}
 
 // What a renderer would show: each object with its components' fields.
 static void Dump(GameObject go)
@@ -73,7 +87,7 @@ static void Dump(GameObject go)
 	foreach (Component component in go.GetComponents<Component>())
 	{
 		if (component is Text text) Console.WriteLine($"  Text = {text.text}");
-		for (Type type = component.GetType(); type != null && type.Assembly == typeof(StoreManager).Assembly; type = type.BaseType)
+		for (Type type = component.GetType(); type != null && (type.Assembly == typeof(StoreManager).Assembly || type == typeof(VehicleController)); type = type.BaseType)
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{

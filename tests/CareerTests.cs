@@ -190,8 +190,26 @@ public class CareerTests
 		Assert.Equal(0, Window.GetLeftPage().pageIndex);
 	}
 
+	// The playable stage after its loading: the countdown, the physics moves the scene's car along the road, the
+	// finish, back in the book the reward is closed.
+	static void DriveStage(int page)
+	{
+		Assert.True(GameplayWindow.Get.Visible);
+		Engine.Wait(3.1f);
+		foreach (var waypoint in Stages()[page].track.waypoints)
+		{
+			GameObject.Find("Car(Clone)").transform.position = waypoint;
+			Engine.Step();
+		}
+		Engine.Wait(5.5f);
+		Assert.False(GameplayWindow.Get.Visible);
+		Assert.Equal("New car unlocked: Kauri", Text("RewardPopup"));
+		World.Tap("Cancel");
+		Engine.Wait(0.1f);
+	}
+
 	[Fact]
-	public void DrivingTheStageCompletesTheTrackUnlocksItsRewardOnceAndMakesTheNextPlayable()
+	public void TheWholeBookIsDrivenStageByStageEachStoredAndRewardedOnceAndReopeningCountsTheChampionship()
 	{
 		Build();
 		Open();
@@ -202,27 +220,53 @@ public class CareerTests
 		ReInput.Release("Submit");
 		Engine.Step();
 		Assert.False(GameLoadingWindow.Get.Visible);
-		Assert.True(GameplayWindow.Get.Visible);
-
-		Engine.Wait(3.1f);
-		foreach (var waypoint in Stages()[0].track.waypoints)
-		{
-			GameplayManager.Get.CurrentCarController.transform.position = waypoint;
-			Engine.Step();
-		}
-		Engine.Wait(5.5f);
-		Assert.False(GameplayWindow.Get.Visible);
-		Assert.Equal("New car unlocked: Kauri", Text("RewardPopup"));
-		World.Tap("Cancel");
-		Engine.Wait(0.1f);
+		DriveStage(0);
 		Assert.StartsWith("CL Holzberg Cup: Holzberg 1 - completed, P1 ", Text("Page 0"));
 		Assert.Equal(("CL Holzberg Cup: Holzberg 2 - playable", Keys("CL", "right")), (Text("Page 1"), Text("CarKeys")));
+		Assert.NotNull(GameObject.Find("RaceLeaderboard 1"));
 		Assert.Equal(("button.drive", "button.back"), (Text("Drive"), Text("Back")));
 		Assert.Equal("Holzberg art, Holzberg Cup", HomeWindow.Get.GetComponent<Text>().text);
 
 		Click("Reward 0");
 		Assert.Equal("Reward: Kauri", Text("RewardPopup"));
 		Assert.Single(World.Logs, "[Career] Reward unlocked: Kauri");
+		World.Tap("Cancel");
+
+		for (int page = 1; page < 4; page++)
+		{
+			World.Tap("Submit");
+			DriveStage(page);
+		}
+		Assert.Equal((4, 4), (World.Logs.Count(l => l.StartsWith("[Career] Stage result stored")), World.Logs.Count(l => l == "[Career] Reward unlocked: Kauri")));
+		var championship = StatsConfigs.Configs()["STA_CHAMPIONSHIP_COMPLETED_BENZIN"];
+		for (int i = 0; i < 2; i++)
+		{
+			World.Tap("Cancel");
+			Open(first: false);
+			Assert.Equal(1, StoreManager.Get.GetStatValue(championship));
+		}
+		Assert.Single(World.Logs, "[GOG] Achievement unlocked: " + championship.achievements[0].id);
+	}
+
+	[Fact]
+	public void BackWhileLoadingIsDroppedAndBackDuringTheStageRetiresItWithNothingStored()
+	{
+		Build();
+		Open();
+		ReInput.Press("Submit");
+		Engine.Step();
+		ReInput.Release("Submit");
+		World.Tap("Cancel");
+		Assert.True(GameplayWindow.Get.Visible);
+		Engine.Wait(3.1f);
+		GameObject.Find("Car(Clone)").transform.position = Stages()[0].track.waypoints[4];
+		Engine.Step();
+		World.Tap("Cancel");
+		Engine.Wait(0.1f);
+		Assert.False(GameplayWindow.Get.Visible);
+		Assert.Equal("CL Holzberg Cup: Holzberg 1 - playable", Text("Page 0"));
+		Assert.Null(GameObject.Find("RaceLeaderboard 0"));
+		Assert.DoesNotContain(World.Logs, l => l.Contains("Exception"));
 	}
 
 	[Fact]

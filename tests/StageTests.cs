@@ -88,7 +88,7 @@ public class StageTests
 		Assert.Equal(Enumerable.Range(0, 11), entries.Take(11).Select(e => e.id));
 		Assert.All(entries.Take(11), e => Assert.Equal(("XR", 2), (e.className, e.checkpointTimes.Count)));
 		Assert.Same(Manager.playerLeaderboardEntry, entries[11]);
-		Drive(Holzberg, 1, 2);
+		Drive(Holzberg, 2, 4);
 		Assert.Equal(1, Said("left 3"));
 		Assert.Single(Manager.playerLeaderboardEntry.checkpointTimes);
 	}
@@ -105,7 +105,9 @@ public class StageTests
 		Manager.OnCarChangeEvent();
 		Assert.Equal("Kauri", Manager.CarSetup.name);
 
-		Manager.Init(CarPresetsManager.Get.SelectedPreset, Holzberg);
+		// No track keeps the loaded road, and the rivals are built on it.
+		Manager.Init(CarPresetsManager.Get.SelectedPreset, null);
+		Assert.All(Manager.trackTimes.entries.Take(11), e => Assert.Equal(2, e.checkpointTimes.Count));
 		var presetCar = Car;
 		Manager.OnCarChangeEvent();
 		Assert.Same(presetCar, Car);
@@ -209,7 +211,7 @@ public class StageTests
 	public void RaceStartTurnsInputOnAndTheFinishEndsFiveSecondsLater()
 	{
 		Start(hud: false);
-		Drive(Holzberg, 1, 2);
+		Drive(Holzberg, 2, 4);
 		var flow = Hud.Flow();
 		Engine.Step();
 		Assert.Equal((false, true), (Input.inputEnabled, Input.introInputEnabled));
@@ -218,7 +220,7 @@ public class StageTests
 		Assert.True(Car.transform.position == Holzberg.waypoints[0]);
 		Assert.Empty(Manager.playerLeaderboardEntry.checkpointTimes);
 
-		Drive(Holzberg, 1, 2, 3, 4);
+		Drive(Holzberg, 2, 4, 6, 8);
 		Assert.Equal(2, Said("left 3"));
 		Assert.False(Input.inputEnabled);
 		Assert.Contains(World.Logs, l => l.StartsWith("[Checkpoints] Timer stopped"));
@@ -248,27 +250,27 @@ public class StageTests
 	{
 		Start();
 		Engine.Wait(3);
-		Drive(Holzberg, 1);
+		Drive(Holzberg, 2);
 		Assert.Equal(50f / 208f, Progress, 4);
-		Drive(Holzberg, 2, 3, 4);
+		Drive(Holzberg, 4, 5);
 		Engine.Wait(3.1f);
-		Drive(Holzberg, 3, 2, 1, 0);
+		Drive(Holzberg, 4, 3, 2, 1);
 		Assert.Equal(1, Said("WrongWay"));
 		Assert.True(WrongWay);
 		Engine.Wait(3.1f);
-		Drive(Holzberg, 1);
+		Drive(Holzberg, 2);
 		Assert.False(WrongWay);
 
 		Put(-15, 50);
 		Engine.Wait(1);
 		Assert.Equal(1, Said("OffRoad"));
 		Engine.Wait(4.1f);
-		Assert.True(Car.transform.position == Holzberg.waypoints[1]);
+		Assert.True(Car.transform.position == Holzberg.waypoints[2]);
 		Assert.Equal(1, Field<int>(Hud, "penaltiesShown"));
 		Assert.Contains("[Checkpoints] Penalty +5s", World.Logs);
 		Put(5, 60);
 		Manager.GivePenalty();
-		Assert.True(Car.transform.position == Holzberg.waypoints[1]);
+		Assert.True(Car.transform.position == Holzberg.waypoints[2]);
 		Assert.Equal(2, Field<int>(Hud, "penaltiesShown"));
 	}
 
@@ -343,7 +345,7 @@ public class StageTests
 		Assert.Equal(0f, Manager.GetBestCheckpointTime(0));
 		Assert.Equal(best.checkpointTimes[0], Manager.GetBestCheckpointTime(1), 4);
 		Assert.Equal(best.checkpointTimes.Sum(), Manager.GetBestCheckpointTime(2), 4);
-		Drive(Holzberg, 1, 2);
+		Drive(Holzberg, 2, 4);
 		Assert.Single(Manager.playerLeaderboardEntry.checkpointTimes);
 		Manager.ResetPlayerTimes();
 		Assert.Empty(Manager.playerLeaderboardEntry.checkpointTimes);

@@ -15,6 +15,8 @@ namespace DRIVE.TrackPaths
 
 		public void Init(TrackPathDefinition def)
 		{
+			// No definition keeps the road that is loaded.
+			if (def == null) return;
 			currentTrackPath = def;
 			if (CurrentBiomeSpline) Destroy(CurrentBiomeSpline);
 			CurrentBiomeSpline = new GameObject(def.name);

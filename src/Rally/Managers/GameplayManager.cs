@@ -92,14 +92,13 @@ namespace DRIVE.Rally.Managers
 			latestWaypointID = 0;
 
 			trackPathController.Init(trackPathDefinition);
-			// Runs before the null check below, and builds entries from
-			// currentTrackPathDefinition, which may still be null at this point.
-			InitLocalTrackTimes();
 
 			if (trackPathDefinition == null)
 			{
 				currentTrackPathDefinition = trackPathController.currentTrackPath;
 			}
+
+			InitLocalTrackTimes();
 
 			CarController prefabToUse;
 

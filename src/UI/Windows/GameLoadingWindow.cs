@@ -2,6 +2,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using DRIVE.CarSetups.Presets;
 using DRIVE.Managers;
+using DRIVE.Metagame.Core;
 using DRIVE.Rally.Managers;
 using DRIVE.UI.Core;
 using DRIVE.UI.Windows.Career.Logbook.Pages.Data;
@@ -11,6 +12,11 @@ namespace DRIVE.UI.Windows
 {
     public class GameLoadingWindow : ScreenSingleton<GameLoadingWindow>
     {
+        void Awake()
+        {
+            Insta.Init(this);
+        }
+
         public async UniTask CareerFlowSingle(RacePageDetails details)
         {
             Show(true);
@@ -21,6 +27,9 @@ namespace DRIVE.UI.Windows
             await UniTask.Yield();
             Hide(true);
             await GameplayWindow.Get.Flow();
+            // The run's car and ghost go with the stage, so the next Init spawns the only car.
+            Destroy(GameplayManager.Get.CurrentCarController.gameObject);
+            Destroy(GameplayManager.Get.GhostCarPlayback.gameObject);
             // A retired stage (back during the run) misses splits and is not stored.
             if (GameplayManager.Get.playerLeaderboardEntry.checkpointTimes.Count == track.checkpoints.Count)
                 CareerManager.Get.StoreStageResult(details.race, track, GameplayManager.Get.trackTimes.entries);

@@ -30,6 +30,9 @@ namespace DRIVE.UI.Windows.Gameplay
         public async UniTask Flow()
         {
             Show(true);
+            wrongWayVisible = false;
+            penaltiesShown = 0;
+            progress = 0f;
             var loop = new EventLoop(nameof(GameplayWindow), this);
             InitializeHandlers(loop);
             var run = apc.RunLoop(loop);

@@ -59,7 +59,9 @@ namespace DRIVE.UI.Windows.Career.Logbook.Elements
         {
             details = pageDetails;
             name = $"{type} {pageIndex}";
-            gameObject.SetActive(type == ElementType.Wishlist ? backPage : details != null && (type < ElementType.Photo || details.completed));
+            // The race leaderboard shows once its race has a stored stage result.
+            gameObject.SetActive(type == ElementType.Wishlist ? backPage : details != null && (type == ElementType.TrackLeaderboard
+                || (type == ElementType.RaceLeaderboard ? details.race.GetRallyRaceStatus() != RaceDefinition.RaceTrackStatus.NotStarted : details.completed)));
         }
     }
 
