@@ -1,4 +1,4 @@
-// Stand-in for the Rewired input library: fixed devices, actions held or set by the host, per-frame edges and event delegates.
+// Stand-in for the Rewired input library: fixed devices, actions held or set by the host, per-frame edges and event delegates, UI navigation and submit.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -150,10 +150,21 @@ namespace Rewired.Integration.UnityUI
 	public class RewiredStandaloneInputModule : MonoBehaviour
 	{
 		public string submitButton = "Submit";
+		int pushed;
 
+		// Off the mouse, each push of Horizontal or Vertical selects the next (right, down) or previous (left, up) active, interactable Selectable in scene order; the engine looks for the nearest in the direction.
 		void Update()
 		{
-			if (string.IsNullOrEmpty(submitButton) || !ReInput.players.GetPlayer(0).GetButtonDown(submitButton) || EventSystem.current == null)
+			var p = ReInput.players.GetPlayer(0);
+			var d = Math.Sign(p.GetAxis("Horizontal") - p.GetAxis("Vertical"));
+			if (d != 0 && d != pushed && ReInput.controllers.GetLastActiveController().type != ControllerType.Mouse && EventSystem.current != null)
+			{
+				var s = FindObjectsOfType<Selectable>().Where(x => x.isActiveAndEnabled && x.interactable).ToList();
+				var i = s.FindIndex(x => x.gameObject == EventSystem.current.currentSelectedGameObject);
+				if (i >= 0 && i + d >= 0 && i + d < s.Count) EventSystem.current.SetSelectedGameObject(s[i + d].gameObject);
+			}
+			pushed = d;
+			if (string.IsNullOrEmpty(submitButton) || !p.GetButtonDown(submitButton) || EventSystem.current == null)
 				return;
 			var go = EventSystem.current.currentSelectedGameObject;
 			var b = go != null ? go.GetComponent<Button>() : null;

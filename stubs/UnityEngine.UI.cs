@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI, EventSystems, Events and Audio modules (not rebuilt): plain data holders; clicks come from Engine.Click.
+// Stand-in for Unity's UI, EventSystems, Events and Audio modules (not rebuilt): plain data holders; clicks come from Engine.Click, selection sends OnSelect.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -44,11 +44,24 @@ namespace UnityEngine.EventSystems
 	{
 		public static EventSystem current { get; set; }
 		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject g) => currentSelectedGameObject = g;
+		public void SetSelectedGameObject(GameObject g)
+		{
+			if (g == currentSelectedGameObject) return;
+			currentSelectedGameObject = g;
+			if (g != null) foreach (var h in g.GetComponents<ISelectHandler>()) h.OnSelect(new BaseEventData());
+		}
+
 		void OnEnable() => current = this;
 	}
 
 	public class BaseRaycaster : MonoBehaviour { }
+
+	public class BaseEventData { }
+
+	public interface ISelectHandler
+	{
+		void OnSelect(BaseEventData eventData);
+	}
 }
 
 namespace UnityEngine.Audio

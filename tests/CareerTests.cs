@@ -333,4 +333,35 @@ public class CareerTests
 		Click("TrackLeaderboard 0");
 		Assert.True(LeaderboardPopup.Get.Visible);
 	}
+
+	// Scene order: the bar buttons, Class1, Class2, then page 0's elements; the south button opens or chooses the selected one.
+	[Fact]
+	public void WithAGamepadTheSelectionMovesAndTheSouthButtonOpensOrChoosesTheSelectedElement()
+	{
+		Build();
+		Complete(0, 0);
+		Open();
+		ReInput.UseController(ControllerType.Joystick);
+		Engine.Step();
+		foreach (var (steps, element, popup) in new[] { (1, "RaceLeaderboard 0", null), (-1, "TrackLeaderboard 0", "LeaderboardPopup"), (2, "Photo 0", "PhotoPopup"), (1, "Reward 0", "RewardPopup"), (-4, "Class2", null) })
+		{
+			for (int i = 0; i < System.Math.Abs(steps); i++)
+			{
+				ReInput.SetAxis("Horizontal", steps);
+				Engine.Step();
+				ReInput.SetAxis("Horizontal", 0);
+				Engine.Step();
+			}
+			Assert.Equal((element, "button.select"), (Selected, Text("Drive")));
+			if (popup == null) continue;
+			World.Tap("Submit");
+			Assert.True(GameObject.Find(popup));
+			World.Tap("Cancel");
+			Assert.Equal(element, Selected);
+		}
+
+		World.Tap("Submit");
+		Engine.Wait(0.5f);
+		Assert.Equal((2, "[Holzberg RS]"), (Window.GetLeftPage().pageIndex, Text("Class2")));
+	}
 }

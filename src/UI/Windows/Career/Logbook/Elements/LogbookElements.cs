@@ -2,15 +2,18 @@ using DRIVE.CarSetups.Core;
 using DRIVE.CarSetups.Definitions;
 using DRIVE.Metagame.Core;
 using DRIVE.Metagame.Events;
+using DRIVE.UI.Navigation.Glyphs.Core;
+using DRIVE.UI.Navigation.Glyphs.Core.Enums;
 using DRIVE.UI.Windows.Career.Definitions;
 using DRIVE.UI.Windows.Career.Logbook.Pages.Data;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static DRIVE.UI.Windows.Career.CareerRacesWindow;
 
 namespace DRIVE.UI.Windows.Career.Logbook.Elements
 {
-    public class PageClassSelector : Button
+    public class PageClassSelector : Button, ISelectHandler
     {
         public RaceClassDefinition raceClassDefinition;
         [SerializeField] private string label;
@@ -30,10 +33,19 @@ namespace DRIVE.UI.Windows.Career.Logbook.Elements
         }
 
         public void PlaySelectedAnimation(bool selected) => GetComponent<Text>().text = selected ? $"[{label}]" : label;
+
+        public void OnSelect(BaseEventData eventData) => HandToSouthButton(this);
+
+        // Off the mouse (the window's rule: Mouse or None clicks), the selected element's action goes on the south button.
+        internal static void HandToSouthButton(Button selected)
+        {
+            HardwareDefinition hardware = RewiredGlyphManager.Get.GetLastActiveController();
+            if (hardware != HardwareDefinition.Mouse && hardware != HardwareDefinition.None) CareerRacesWindow.Get.SetSelectEvent(selected.onClick.Invoke);
+        }
     }
 
-    // A page's element: shown for the page's state, a click (or submit) raises its event.
-    public class PageElement : Button
+    // A page's element: shown for the page's state, a click (or the south button once selected) raises its event.
+    public class PageElement : Button, ISelectHandler
     {
         public enum ElementType { TrackLeaderboard, RaceLeaderboard, Photo, Reward, Wishlist }
 
@@ -63,6 +75,8 @@ namespace DRIVE.UI.Windows.Career.Logbook.Elements
             gameObject.SetActive(type == ElementType.Wishlist ? backPage : details != null && (type == ElementType.TrackLeaderboard
                 || (type == ElementType.RaceLeaderboard ? details.race.GetRallyRaceStatus() != RaceDefinition.RaceTrackStatus.NotStarted : details.completed)));
         }
+
+        public void OnSelect(BaseEventData eventData) => PageClassSelector.HandToSouthButton(this);
     }
 
     public class CarKeysElement : MonoBehaviour
