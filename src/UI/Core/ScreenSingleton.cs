@@ -18,6 +18,12 @@ namespace DRIVE.UI.Core
 
         public bool Visible => gameObject.activeSelf;
 
+        // Binds the screen's controller; a screen with its own Awake binds it there.
+        private void Awake()
+        {
+            Insta.Init(this);
+        }
+
         public void Show(bool playTransition)
         {
             gameObject.SetActive(true);

@@ -13,8 +13,6 @@ namespace DRIVE.UI.Popups
     // Shows its content until the player closes it (back, the top bar's east button).
     public abstract class Popup<T> : ScreenSingleton<T> where T : Popup<T>
     {
-        private void Awake() => Insta.Init(this);
-
         protected async UniTask Open(string content)
         {
             GetComponent<Text>().text = content;

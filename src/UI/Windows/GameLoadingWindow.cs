@@ -2,7 +2,6 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using DRIVE.CarSetups.Presets;
 using DRIVE.Managers;
-using DRIVE.Metagame.Core;
 using DRIVE.Rally.Managers;
 using DRIVE.UI.Core;
 using DRIVE.UI.Windows.Career.Logbook.Pages.Data;
@@ -12,11 +11,6 @@ namespace DRIVE.UI.Windows
 {
     public class GameLoadingWindow : ScreenSingleton<GameLoadingWindow>
     {
-        void Awake()
-        {
-            Insta.Init(this);
-        }
-
         public async UniTask CareerFlowSingle(RacePageDetails details)
         {
             Show(true);

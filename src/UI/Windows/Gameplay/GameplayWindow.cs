@@ -20,11 +20,6 @@ namespace DRIVE.UI.Windows.Gameplay
         [SerializeField] private int penaltiesShown;
         [SerializeField] private float progress;
 
-        void Awake()
-        {
-            Insta.Init(this);
-        }
-
         // The stage: an intro (throttle only) with a countdown, the start, and the run until the race
         // has ended.
         public async UniTask Flow()
