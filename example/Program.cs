@@ -53,10 +53,10 @@ while ((line = Console.ReadLine()) != null)
 				foreach (GameObject go in Engine.Objects.Where(o => o.activeInHierarchy && (rest == "" || o.name == rest))) Dump(go);
 			break;
 		case "click":
-			if (Find(rest) == null) break;
+			if (Find(rest) is not GameObject clicked) break;
 			ReInput.UseController(ControllerType.Mouse);
 			Engine.Step();
-			Engine.Click(GameObject.Find(rest));
+			Engine.Click(clicked);
 			Engine.Step();
 			break;
 		case "open":

@@ -71,9 +71,15 @@ namespace DRIVE.UI.Windows.Career.Logbook.Elements
         {
             details = pageDetails;
             name = $"{type} {pageIndex}";
-            // The race leaderboard shows once its race has a stored stage result.
-            gameObject.SetActive(type == ElementType.Wishlist ? backPage : details != null && (type == ElementType.TrackLeaderboard
-                || (type == ElementType.RaceLeaderboard ? details.race.GetRallyRaceStatus() != RaceDefinition.RaceTrackStatus.NotStarted : details.completed)));
+            gameObject.SetActive(type switch
+            {
+                ElementType.Wishlist => backPage,
+                _ when details == null => false,
+                ElementType.TrackLeaderboard => true,
+                // The race leaderboard shows once its race has a stored stage result.
+                ElementType.RaceLeaderboard => details.race.GetRallyRaceStatus() != RaceDefinition.RaceTrackStatus.NotStarted,
+                _ => details.completed
+            });
         }
 
         public void OnSelect(BaseEventData eventData) => PageClassSelector.HandToSouthButton(this);
