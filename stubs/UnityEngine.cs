@@ -96,7 +96,9 @@ public class Object
 	internal static MethodInfo Method(Type t, string n) => ms.TryGetValue((t, n), out var m) ? m : ms[(t, n)] = Chain(t).Select(y => y.GetMethod(n, F, Type.EmptyTypes)).FirstOrDefault(x => x != null);
 
 	public static void DontDestroyOnLoad(Object o) { }
-	public static void Destroy(Object o)
+	// As in the engine, the object goes at the end of the frame.
+	public static void Destroy(Object o) => Engine.At(Time.frameCount, 0, () => Kill(o));
+	static void Kill(Object o)
 	{
 		if (o is GameObject g) g.Kill();
 		else if (o is Component c) c.Kill();

@@ -100,6 +100,7 @@ public class StageTests
 		Assert.Equal("Kauri", Manager.CarSetup.name);
 		var first = Car;
 		Manager.OnCarChangeEvent();
+		Engine.Step();
 		Assert.False(first);
 		Assert.Equal("Vesper", Manager.CarSetup.name);
 		Manager.OnCarChangeEvent();
