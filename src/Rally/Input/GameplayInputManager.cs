@@ -111,8 +111,8 @@ namespace DRIVE.Rally.Input
         public void SetGamepadVibration(float vibrationX, float vibrationY)
         {
             // Only the most recently used joystick vibrates; every other pad is zeroed so rumble
-            // never stays on a pad that was put down.
-            int LastActiveControllerId = ReInput.controllers.GetLastActiveController().id;
+            // never stays on a pad that was put down. Before any input every pad is zeroed.
+            int LastActiveControllerId = ReInput.controllers.GetLastActiveController()?.id ?? -1;
 
             if (currentInputType == CurrentInputType.Joystick)
             {

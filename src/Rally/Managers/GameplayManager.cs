@@ -248,6 +248,7 @@ namespace DRIVE.Rally.Managers
 			if (availableCars.Length < 2) return;
 
 			Destroy(CurrentCarController.gameObject);
+			Destroy(GhostCarPlayback.gameObject);
 
 			currentCar++;
 			if (currentCar >= availableCars.Length)
