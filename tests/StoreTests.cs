@@ -32,6 +32,14 @@ public class StoreTests
 		Assert.True(gog.IsSignedIn() && gog.IsLoggedOn());
 		Assert.NotEmpty(GOGManager.GetToken());
 
+		// A second copy, as from a scene loaded again, goes without touching the live manager.
+		new GameObject("GOGManager").AddComponent<GOGManager>();
+		Engine.Step();
+		Assert.Single(World.Logs, "[GOG] Initializing GalaxyPeer instance...");
+		StoreManager.Get.SetStatValue(StatsConfigs.PhotosTaken, 5);
+		GalaxyInstance.ProcessData();
+		Assert.Contains("[GOG] Achievement: ACH_PAPARAZZO unlocked", World.Logs);
+
 		gog.SignOut();
 		Assert.False(gog.IsSignedIn());
 		Engine.Quit();

@@ -22,8 +22,8 @@ namespace DRIVE.StoreSDKWrapper.Epic
                     return instance;
                 }
 
-                // No Awake assigns instance, so each read of Instance adds another GameObject.
-                return new GameObject("EpicManager").AddComponent<EpicManager>();
+                // The first read creates the manager and keeps it for every later read.
+                return instance = new GameObject("EpicManager").AddComponent<EpicManager>();
             }
         }
 
