@@ -62,7 +62,9 @@ namespace DRIVE.StoreSDKWrapper.GOG
             if (instance != null)
             {
                 // A later copy destroys itself so that only one object drives the Galaxy client.
-                // Destroy waits for the end of the frame, so OnEnable and OnDisable skip the copy.
+                // Destroy waits for the end of the frame, so the copy is disabled first: it then
+                // gets neither OnEnable nor OnDisable.
+                enabled = false;
                 Destroy(gameObject);
                 return;
             }
@@ -78,11 +80,6 @@ namespace DRIVE.StoreSDKWrapper.GOG
         // ReSharper disable once UnusedMember.Local
         private void OnEnable()
         {
-            if (instance != null && instance != this)
-            {
-                return;
-            }
-
             // Init must come first. Creating the listeners and signing in both call into
             // GalaxyInstance, and if Init failed, sign-in throws and the catch only logs it.
             Init();
@@ -93,11 +90,6 @@ namespace DRIVE.StoreSDKWrapper.GOG
         // ReSharper disable once UnusedMember.Local
         private void OnDisable()
         {
-            if (instance != null && instance != this)
-            {
-                return;
-            }
-
             ListenersDispose();
             // The GOG stats controller's listeners are created by StartFeatures, so they are also
             // disposed here when this manager is disabled.
