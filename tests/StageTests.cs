@@ -35,7 +35,7 @@ public class StageTests
 
 	class Events
 	{
-		[InstaBind] public DRIVE.Metagame.Core.Controller apc;
+		[InstaBind] public DRIVE.Metagame.Core.Controller controller;
 	}
 
 	// A stage after its loading screen, the HUD shown.
@@ -240,7 +240,7 @@ public class StageTests
 		Engine.Wait(3);
 		var events = new Events();
 		Insta.Init(events);
-		events.apc.RaiseEvent(new EndRaceEvent { forced = true });
+		events.controller.RaiseEvent(new EndRaceEvent { forced = true });
 		Engine.Step();
 		Assert.True(Manager.RaceEnded && flow.GetAwaiter().IsCompleted);
 		Assert.Equal(12, Manager.playerLeaderboardEntry.rank);

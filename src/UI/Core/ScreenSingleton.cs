@@ -12,7 +12,7 @@ namespace DRIVE.UI.Core
     {
         private static T instance;
 
-        [InstaBind] protected Controller apc;
+        [InstaBind] protected Controller controller;
 
         public static T Get => instance ? instance : instance = FindObjectOfType<T>(true);
 
@@ -52,7 +52,7 @@ namespace DRIVE.UI.Core
 
         protected void RefreshBarsVisibility()
         {
-            TopBar.eastButton.Init(() => apc.RaiseEvent(new BackEvent()), "button.back");
+            TopBar.eastButton.Init(() => controller.RaiseEvent(new BackEvent()), "button.back");
         }
     }
 

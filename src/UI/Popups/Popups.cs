@@ -19,7 +19,7 @@ namespace DRIVE.UI.Popups
             Show(true);
             var eventLoop = new EventLoop(name, this);
             InitializeHandlers(eventLoop);
-            await apc.RunLoop(eventLoop);
+            await controller.RunLoop(eventLoop);
             Hide(true);
         }
     }

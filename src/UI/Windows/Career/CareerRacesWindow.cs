@@ -85,7 +85,7 @@ namespace DRIVE.UI.Windows.Career
             
             // This blocks until the event loop ends. The cleanup below relies on
             // playableRacePageDetails set by the last RefreshUI or race choice.
-            UniTask flowInterruptible = apc.RunLoop(eventLoop);
+            UniTask flowInterruptible = controller.RunLoop(eventLoop);
             await flowInterruptible;
             carKeysElement.Reset(false);
             carHolderElement.InitFromCarSetup(playableRacePageDetails.race.raceCarSetup, playableRacePageDetails.raceClass.classType, false);
@@ -348,7 +348,7 @@ namespace DRIVE.UI.Windows.Career
                     // when it is visible.
                     if (!detailsPage.completed && detailsPage.available)
                     {
-                        apc.RaiseEvent(new ChooseRaceEvent(playableRacePageDetails));
+                        controller.RaiseEvent(new ChooseRaceEvent(playableRacePageDetails));
                     }
                 }
                 else
@@ -502,7 +502,7 @@ namespace DRIVE.UI.Windows.Career
             // This uses the same even rounding as InitializeStartingPages, so the flip lands on
             // the spread that holds the playable race.
             int index = racePageDetails.pageIndex % 2 == 0 ? racePageDetails.pageIndex : racePageDetails.pageIndex - 1;
-            apc.RaiseEvent(new FlipToPageEvent(index));
+            controller.RaiseEvent(new FlipToPageEvent(index));
         }
 
         private void SkipToClass(ClassType classType)
@@ -515,7 +515,7 @@ namespace DRIVE.UI.Windows.Career
             int index = pageDetails.pageIndex % 2 == 0 ? pageDetails.pageIndex : pageDetails.pageIndex - 1;
             // The flip is enqueued rather than raised, so it runs after the current class-choice
             // handler finishes.
-            apc.EnqueueEvent(new FlipToPageEvent(index));
+            controller.EnqueueEvent(new FlipToPageEvent(index));
         }
 
         public class ChooseRaceClassEvent : IEvent

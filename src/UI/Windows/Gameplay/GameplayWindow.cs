@@ -30,7 +30,7 @@ namespace DRIVE.UI.Windows.Gameplay
             progress = 0f;
             var loop = new EventLoop(nameof(GameplayWindow), this);
             InitializeHandlers(loop);
-            var run = apc.RunLoop(loop);
+            var run = controller.RunLoop(loop);
             GameplayInputManager.Get.inputEnabled = false;
             GameplayInputManager.Get.introInputEnabled = true;
             for (int i = countdown; i > 0; i--)
@@ -39,7 +39,7 @@ namespace DRIVE.UI.Windows.Gameplay
                 await UniTask.Delay(1000);
             }
             message.text = "GO";
-            apc.RaiseEvent(new StartRaceEvent());
+            controller.RaiseEvent(new StartRaceEvent());
             await run;
             Hide(true);
         }

@@ -17,12 +17,12 @@ namespace DRIVE.UI.Windows.Career.Logbook.Elements
     {
         public RaceClassDefinition raceClassDefinition;
         [SerializeField] private string label;
-        [InstaBind] private Controller apc;
+        [InstaBind] private Controller controller;
 
         private void Awake()
         {
             Insta.Init(this);
-            onClick.AddListener(() => apc.RaiseEvent(new ChooseRaceClassEvent(this)));
+            onClick.AddListener(() => controller.RaiseEvent(new ChooseRaceClassEvent(this)));
         }
 
         public void Init(RaceClassDefinition raceClass, TeamDefinition team)
@@ -51,13 +51,13 @@ namespace DRIVE.UI.Windows.Career.Logbook.Elements
 
         [SerializeField] private ElementType type;
         [SerializeField] private Sprite photo;
-        [InstaBind] private Controller apc;
+        [InstaBind] private Controller controller;
         private RacePageDetails details;
 
         private void Awake()
         {
             Insta.Init(this);
-            onClick.AddListener(() => apc.RaiseEvent(type switch
+            onClick.AddListener(() => controller.RaiseEvent(type switch
             {
                 ElementType.TrackLeaderboard => new ViewTrackLeaderboardEvent(details, this),
                 ElementType.RaceLeaderboard => new ViewRaceLeaderboardEvent(details.race, details.raceClass.classType, this),
