@@ -22,7 +22,6 @@ using UnityEngine.UI;
 using System.Linq;
 using System.Collections.Generic;
 using DRIVE.UI.Core;
-using DRIVE.UI.Windows.Career.Logbook.Leaderboards;
 using DRIVE.StoreSDKWrapper;
 using DRIVE.StoreSDKWrapper.Core;
 
@@ -51,7 +50,7 @@ namespace DRIVE.UI.Windows.Career
 
         private void Awake()
         {
-            Metagame.Core.Insta.Init(this);
+            Insta.Init(this);
 
             pageRaycastMapper = GetComponent<PageRaycastMapper>();
         }
@@ -85,8 +84,7 @@ namespace DRIVE.UI.Windows.Career
             
             // This blocks until the event loop ends. The cleanup below relies on
             // playableRacePageDetails set by the last RefreshUI or race choice.
-            UniTask flowInterruptible = controller.RunLoop(eventLoop);
-            await flowInterruptible;
+            await controller.RunLoop(eventLoop);
             carKeysElement.Reset(false);
             carHolderElement.InitFromCarSetup(playableRacePageDetails.race.raceCarSetup, playableRacePageDetails.raceClass.classType, false);
             carKeysBackgroundElement.SetVisuals(playableRacePageDetails.race.raceCarSetup.iconColor, playableRacePageDetails.raceClass.classType);
@@ -111,10 +109,8 @@ namespace DRIVE.UI.Windows.Career
                 // Capture the old spread before the fields are overwritten, because the flip
                 // direction and the release both need the pages that were showing.
                 var oldPages = (leftPage, rightPage);
-                var left = pagesController.GetPage(e.nextLeftPage);
-                var right = pagesController.GetPage(e.nextLeftPage + 1);
-                leftPage = left;
-                rightPage = right;
+                leftPage = pagesController.GetPage(e.nextLeftPage);
+                rightPage = pagesController.GetPage(e.nextLeftPage + 1);
                 oldPages.Item1.gameObject.SetActive(false);
                 oldPages.Item2.gameObject.SetActive(false);
                 leftPage.gameObject.SetActive(true);
@@ -203,9 +199,8 @@ namespace DRIVE.UI.Windows.Career
                 // restored.
                 if (leaderboardEntries != null && leaderboardEntries.Count > 0)
                 {
-                    var leaderboardEntryList = e.racePageDetails.leaderboardEntries.ToList();
                     // Entries are sorted by rank before display, whatever order they arrive in.
-                    leaderboardEntryList = leaderboardEntryList.OrderBy((LeaderboardEntry leaderboardEntry) => leaderboardEntry.rank).ToList();
+                    var leaderboardEntryList = leaderboardEntries.OrderBy(leaderboardEntry => leaderboardEntry.rank).ToList();
                     await LeaderboardPopup.Get.Flow(leaderboardEntryList, e.racePageDetails.raceClass.classType);
                 }
                 pageRaycastMapper.isEnabled = true;
@@ -222,7 +217,7 @@ namespace DRIVE.UI.Windows.Career
             {
                 BottomBar.southButton.Disable();
                 pageRaycastMapper.isEnabled = false;
-                await LeaderboardPopup.Get.Flow(e.race.GetRaceLocalLeaderboard().Cast<LeaderboardEntry>().ToList(), e.classType);
+                await LeaderboardPopup.Get.Flow(e.race.GetRaceLocalLeaderboard(), e.classType);
                 pageRaycastMapper.isEnabled = true;
                 RefreshBarsVisibility();
                 InitializeSelectButton();
@@ -271,7 +266,7 @@ namespace DRIVE.UI.Windows.Career
 
         public void SetSelectEvent(UnityAction action)
         {
-            BottomBar.southButton.Init(() => action(), "button.select");
+            BottomBar.southButton.Init(action, "button.select");
         }
         
         private void SelectRaceAndClass()
