@@ -57,7 +57,7 @@ namespace DRIVE.Rally.Input
         private float randomVibrationNext = 1f;
         private float randomVibrationChange;
         
-        [Metagame.Core.InstaBind] private Metagame.Core.Controller controller;
+        [InstaBind] private Metagame.Core.Controller controller;
         private Player player;
 
         private VehicleInputProviderBase CurrentInputProvider
@@ -194,13 +194,13 @@ namespace DRIVE.Rally.Input
 
             // Rescales the part beyond the deadzone to 0..1 and keeps the sign; with a deadzone of
             // 0.1, an input of 0.55 becomes 0.5.
-            var deadZone = Mathf.Abs(value) < deadzone
+            var targetSteering = Mathf.Abs(value) < deadzone
                 ? 0f
                 : (Mathf.Abs(value) - deadzone) / (1f - deadzone) * Mathf.Sign(value);
 
             // Ramps from 0 to 1 over 0.2 s of steady steering and resets when the stick is
             // centred; the smoothing rate then goes from 0.5x to 1.5x.
-            inputSteeringTime = deadZone == 0 ? 0 : inputSteeringTime + Time.deltaTime * 5f;
+            inputSteeringTime = targetSteering == 0 ? 0 : inputSteeringTime + Time.deltaTime * 5f;
             inputSteeringTime = Mathf.Clamp(inputSteeringTime, 0, 1);
 
             bool isSteeringWheel = false;
@@ -219,34 +219,34 @@ namespace DRIVE.Rally.Input
             {
                 // Wheel input passes through its curve with no smoothing, since the physical wheel
                 // already moves continuously.
-                deadZone = inputSteeringWheelCurve.Evaluate(Mathf.Abs(deadZone)) * Mathf.Sign(deadZone);
-                inputSteering = deadZone;
+                targetSteering = inputSteeringWheelCurve.Evaluate(Mathf.Abs(targetSteering)) * Mathf.Sign(targetSteering);
+                inputSteering = targetSteering;
                 currentInputType = CurrentInputType.SteeringWheel;
             }
             else if (ReInput.controllers.GetLastActiveController() != null &&
                      ReInput.controllers.GetLastActiveController().type == ControllerType.Joystick)
             {
-                var currentSensitivity = deadZone == 0
+                var currentSensitivity = targetSteering == 0
                     ? inputJoySensitivity
                     : inputJoySensitivity * Mathf.Lerp(0.5f, 1.5f, inputSteeringTime);
-                deadZone = inputJoyCurve.Evaluate(Mathf.Abs(deadZone)) * Mathf.Sign(deadZone);
+                targetSteering = inputJoyCurve.Evaluate(Mathf.Abs(targetSteering)) * Mathf.Sign(targetSteering);
                 // Eases toward the curved target; the step is deltaTime * sensitivity * user
                 // sensitivity, so at 10, 1.0 and 60 fps it moves about a sixth of the way each
                 // frame.
-                inputSteering = Mathf.Lerp(inputSteering, deadZone, Time.deltaTime * currentSensitivity * steerSensitivity);
+                inputSteering = Mathf.Lerp(inputSteering, targetSteering, Time.deltaTime * currentSensitivity * steerSensitivity);
                 currentInputType = CurrentInputType.Joystick;
             }
             else
             {
-                var currentSensitivity = deadZone == 0
+                var currentSensitivity = targetSteering == 0
                     ? inputSensitivity
                     : inputSensitivity * Mathf.Lerp(0.5f, 1.5f, inputSteeringTime);
-                deadZone = inputSteeringCurve.Evaluate(Mathf.Abs(deadZone)) * Mathf.Sign(deadZone);
-                inputSteering = Mathf.Lerp(inputSteering, deadZone, Time.deltaTime * currentSensitivity * steerSensitivity);
+                targetSteering = inputSteeringCurve.Evaluate(Mathf.Abs(targetSteering)) * Mathf.Sign(targetSteering);
+                inputSteering = Mathf.Lerp(inputSteering, targetSteering, Time.deltaTime * currentSensitivity * steerSensitivity);
                 currentInputType = CurrentInputType.Keyboard;
             }
 
-            inputHandbrake = (defaultInput.Handbrake() == 0) ? false : true;
+            inputHandbrake = defaultInput.Handbrake() != 0;
 
             // When input is off and the intro is also off, the car is held with the handbrake and
             // no throttle. During the intro, throttle is allowed but braking and reversing are cut
