@@ -163,8 +163,8 @@ namespace DRIVE.Rally.Managers
 			float sfxVolume = sfxStatus ? 0.0f : PlayerPrefs.GetFloat("settings:sfxAudio", 100);
 			mixer.SetFloat(SoundManager.Get.sfxMixer.name, ConvertToDecibel(sfxVolume / 100.0f));
 
-			float crowdVolume = voiceOverStatus ? 0.0f : PlayerPrefs.GetFloat("settings:voiceOverAudio", 100);
-			mixer.SetFloat(SoundManager.Get.voiceOversMixer.name, ConvertToDecibel(crowdVolume / 100.0f));
+			float voiceOverVolume = voiceOverStatus ? 0.0f : PlayerPrefs.GetFloat("settings:voiceOverAudio", 100);
+			mixer.SetFloat(SoundManager.Get.voiceOversMixer.name, ConvertToDecibel(voiceOverVolume / 100.0f));
 		}
 
 		private static float ConvertToDecibel(float value)
@@ -312,7 +312,7 @@ namespace DRIVE.Rally.Managers
 			if (!GameplayInputManager.Get.inputEnabled) return;
 			// Waits for the loading screen, enabled input and a biome spline before any tracking,
 			// so no off-road penalties fire during intros or loading.
-			if ((!trackPathController.CurrentBiomeSpline)) return;
+			if (!trackPathController.CurrentBiomeSpline) return;
 
 			if (trackPathController == null) Debug.LogError("trackPathController null");
 

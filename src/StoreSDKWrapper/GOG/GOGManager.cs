@@ -302,13 +302,13 @@ namespace DRIVE.StoreSDKWrapper.GOG
 
         public class GOGServicesConnectionStateListener : GlobalGogServicesConnectionStateListener
         {
-            public override void OnConnectionStateChange(GogServicesConnectionState connected)
+            public override void OnConnectionStateChange(GogServicesConnectionState connectionState)
             {
-                Debug.Log($"[GOG] Connection state to GOG services changed to {connected}");
+                Debug.Log($"[GOG] Connection state to GOG services changed to {connectionState}");
                 // A reconnect also triggers the backend login, but only while the player is not
                 // already logged in via PlayFab. It can be one of two paths to Login, the other
                 // being OnAuthSuccess.
-                if (connected == GogServicesConnectionState.GOG_SERVICES_CONNECTION_STATE_CONNECTED && !PFService.Get<AuthService>().isLoggedViaPlayFab)
+                if (connectionState == GogServicesConnectionState.GOG_SERVICES_CONNECTION_STATE_CONNECTED && !PFService.Get<AuthService>().isLoggedViaPlayFab)
                 {
                     PFService.Get<AuthService>().Login();
                 }
