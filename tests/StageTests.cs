@@ -16,7 +16,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
 
-// The stage run and driving input (issue 3) on the example's objects.
+// The stage run and driving input on the example's objects.
 public class StageTests
 {
 	static GameplayManager Manager => GameplayManager.Get;

@@ -11,9 +11,7 @@ namespace DRIVE.StoreSDKWrapper.Local
     {
         public override int GetStatValue(StatDefinition stat, int defaultValue = 0)
         {
-            int value = PlayerPrefs.GetInt(stat.id, defaultValue);
-
-            return value;
+            return PlayerPrefs.GetInt(stat.id, defaultValue);
         }
 
         /// <summary>
